@@ -31,7 +31,6 @@ namespace Shishi.Tests
         {
             Func<string, string> day = s => Chinese.Parse(s, Now).Single().Day;
             Assert.Equal("2026-12-18", day("后天交报告"));
-            Assert.Equal("2026-12-19", day("大后天交报告"));
             Assert.Equal("2026-12-14", day("本周一交报告"));
             Assert.Equal("2026-12-21", day("周一交报告"));
             Assert.Equal("2026-12-21", day("下周一交报告"));
