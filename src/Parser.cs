@@ -211,15 +211,18 @@ namespace Shishi {
         static readonly string part = "(?:凌晨|早上|早晨|上午|中午|下午|傍晚|晚上|晚间|今晚|明晚|今早|明早|早|晚)";
         /// <summary>
         /// An optional period word, an hour, then either colon minutes or 点/时 with optional 半, 一刻,
-        /// 三刻 or a minute count; both branches fill the same group m.
+        /// 三刻 or a minute count; both branches fill the same group m. A bare hour is taken only
+        /// before a range to another hour, so "下午3-5点" starts at 15:00.
         /// </summary>
-        static readonly string clock = @"(?<p>" + part + @")?\s*(?<h>" + num + @")\s*(?:[:：](?<m>\d{1,2})|[点時时](?<m>半|一刻|三刻|" + num + @"分?)?)";
+        static readonly string clock = @"(?<p>" + part + @")?\s*(?<h>" + num + @")\s*(?:[:：](?<m>\d{1,2})|[点時时](?<m>半|一刻|三刻|" + num + @"分?)?"
+                                       + @"|(?=\s*(?:到|至|[-–—~～])\s*" + num + @"\s*[点時时:：]))";
         static readonly string rel = "大后天|后天|明天|明日|今天|今日|明早|明晚|今晚|今早|(?:本|这|下下|下)?(?:周|星期|礼拜)[一二三四五六日天]";
         /// <summary>
         /// The lookarounds stop a match from starting inside a longer number or running on into a
-        /// digit or colon. Matching times out after one second.
+        /// digit, colon or hour word, so the hour range "3-5点" is no date. Matching times out after
+        /// one second.
         /// </summary>
-        static readonly Regex month = new Regex(@"(?<!\d)(?:(?<y>\d{4})[-年/.])?(?<mo>\d{1,2})[-月/.](?<d>\d{1,2})(?:日|号)?(?!\d|:)",
+        static readonly Regex month = new Regex(@"(?<!\d)(?:(?<y>\d{4})[-年/.])?(?<mo>\d{1,2})[-月/.](?<d>\d{1,2})(?:日|号)?(?!\d|[:：点時时])",
                                                 RegexOptions.CultureInvariant, TimeSpan.FromSeconds(1));
 
         /// <summary>
@@ -237,15 +240,15 @@ namespace Shishi {
         }
 
         /// <summary>
-        /// "下午3点半" gives 15:30, "中午1点" gives 13:00 and "凌晨12点" gives 00:00. An hour or minute out
-        /// of range returns "", which callers treat as unrecognised.
+        /// "下午3点半" gives 15:30, "中午1点" gives 13:00, and "凌晨12点" and "晚上12点" give 00:00. An
+        /// hour or minute out of range returns "", which callers treat as unrecognised.
         /// </summary>
         static string Clock(Match m, string fallback) {
             if (!m.Success) return "";
             int h = N(m.Groups["h"].Value), mi = N(m.Groups["m"].Value);
             string p = m.Groups["p"].Value; if (p == "") p = fallback;
             if (Regex.IsMatch(p, "下午|晚") && h < 12 || p == "中午" && h < 6) h += 12;
-            if (p == "凌晨" && h == 12) h = 0;
+            if ((p == "凌晨" || p.Contains("晚")) && h == 12) h = 0;
             return h < 0 || h > 23 || mi < 0 || mi > 59 ? "" : h.ToString("00") + ":" + mi.ToString("00");
         }
 
@@ -269,12 +272,14 @@ namespace Shishi {
 
         /// <summary>
         /// A missing year takes the year of the date passed in. Impossible dates such as 2月30日
-        /// return null.
+        /// return null. \d also matches full-width digits, which int.Parse refuses, so each digit is
+        /// read by its numeric value: "１２" gives 12.
         /// </summary>
         static DateTime? Explicit(Match m, DateTime now) {
             if (!m.Success) return null;
-            int y = m.Groups["y"].Success ? int.Parse(m.Groups["y"].Value) : now.Year;
-            try { return new DateTime(y, int.Parse(m.Groups["mo"].Value), int.Parse(m.Groups["d"].Value)); }
+            Func<string, int> v = s => s.Aggregate(0, (a, c) => a * 10 + (int)char.GetNumericValue(c));
+            int y = m.Groups["y"].Success ? v(m.Groups["y"].Value) : now.Year;
+            try { return new DateTime(y, v(m.Groups["mo"].Value), v(m.Groups["d"].Value)); }
             catch (ArgumentOutOfRangeException) { return null; }
         }
 
@@ -331,8 +336,10 @@ namespace Shishi {
                     Match rm = Regex.Match(r, rel), md = month.Match(r);
                     DateTime? date = rm.Success ? (DateTime?)Relative(rm.Value, baseDay) : null;
                     // When both a relative and an explicit date appear, they must agree; otherwise
-                    // the date is cleared and a caution is set.
-                    if (md.Success) { var e = Explicit(md, baseDay); if (e != null && (date == null || e == date))
+                    // the date is cleared and a caution is set. A bare weekday agrees with any date on
+                    // that weekday, so "12月28日周一" keeps the 28th though 周一 alone gives the 21st.
+                    if (md.Success) { var e = Explicit(md, baseDay); if (e != null && (date == null || e == date
+                                          || Regex.IsMatch(rm.Value, "^(?:周|星期|礼拜)") && e.Value.DayOfWeek == date.Value.DayOfWeek))
                                           date = e; else { it.Caution = "原文日期无效或星期与日期不一致，请手动核实日期。"; date = null; } }
                     // 今晚, 明早 and similar words supply the period for a bare clock, so "明晚8点" gives
                     // 20:00.
@@ -349,6 +356,10 @@ namespace Shishi {
                     if (cl.Success) {
                         it.Start = Clock(cl, weekPart);
                         string p = cl.Groups["p"].Value; if (p == "") p = weekPart; string rest = r.Substring(cl.Index + cl.Length);
+                        // 晚上12点 is the midnight that ends the evening, so "周五晚上12点" starts at 00:00 on
+                        // Saturday.
+                        if (it.Start.StartsWith("00:") && p.Contains("晚") && Item.ParseDay(it.Day) is DateTime eve && eve.Year < 9999) {
+                            date = eve.AddDays(1); it.Day = Item.DateText(date.Value); }
                         Match cl2 = Regex.Match(rest, @"^\s*(?:到|至|[-–—~～])\s*" + clock);
                         if (cl2.Success) { it.End = Clock(cl2, p);
                             // An end before the start means the range runs overnight: 22点至1点 sets

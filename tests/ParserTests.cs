@@ -45,6 +45,11 @@ namespace Shishi.Tests
             // A weekday that disagrees with the explicit date clears the day with a caution.
             Item wrong = Chinese.Parse("周一12月18日开会", Now).Single();
             Assert.Equal("", wrong.Day); Assert.Contains("不一致", wrong.Caution);
+            // A bare weekday only has to fall on the explicit date's weekday, even weeks away.
+            Assert.Equal("2026-12-28", day("12月28日周一开会"));
+            // Full-width digits, as pasted from chat apps, are read like ASCII ones.
+            Assert.Equal("2026-12-20", day("１２月２０日开会"));
+            Assert.Equal("2026-12-02", day("【１２月１日发布】明天开会"));
         }
 
         [Fact]
@@ -53,6 +58,14 @@ namespace Shishi.Tests
             Item night = Chinese.Parse("明天晚上10点至凌晨1点值班", Now).Single();
             Assert.Equal(new[] { "2026-12-17", "22:00", "01:00", "2026-12-18" }, new[] { night.Day, night.Start, night.End, night.Until });
             Assert.Null(night.Validate());
+            // 晚上12点 is midnight: as an end it runs into the next day, as a start it begins it.
+            Item late = Chinese.Parse("明天晚上10点到12点值班", Now).Single();
+            Assert.Equal(new[] { "22:00", "00:00", "2026-12-18" }, new[] { late.Start, late.End, late.Until });
+            Item due = Chinese.Parse("今晚12点前提交作业", Now).Single();
+            Assert.Equal("2026-12-17 00:00", due.Day + " " + due.Start); Assert.True(due.Deadline);
+            // An hour range with a hyphen before 点 is a time, not a month and day.
+            Item range = Chinese.Parse("明天下午3-5点开会", Now).Single();
+            Assert.Equal(new[] { "开会", "2026-12-17", "15:00", "17:00" }, new[] { range.Title, range.Day, range.Start, range.End });
             Item moved = Chinese.Parse("周三的组会改到周五下午3点", Now).Single();
             Assert.Equal(new[] { "组会", "2026-12-18", "15:00" }, new[] { moved.Title, moved.Day, moved.Start });
             Assert.Equal("涉及改期，只会新增记录。请核对并手动处理原安排。", moved.Caution);
