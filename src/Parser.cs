@@ -290,7 +290,7 @@ namespace Shishi {
         static string Cut(string s, Match m) { return m.Success ? s.Remove(m.Index, m.Length).Insert(m.Index, " ") : s; }
         static string Clean(string s) {
             return Regex.Replace(s, @"\s+", " ").Trim(' ', '，', ',', '：', ':', '。', '-', '、', '（', '）',
-                                                    '(', ')', '。', '•');
+                                                    '(', ')', '•');
         }
 
         /// <summary>
@@ -300,8 +300,8 @@ namespace Shishi {
             if (input.Length > 32000) throw new InvalidDataException("请分段整理，每次不超过 32000 字。");
             var list = new List<Item>();
             // Sentences split on newlines and on 。；！？ in both widths.
-            foreach (string part0 in Regex.Split(input.Replace("\r", ""), @"[\n；;。！？!?]+")) {
-                string raw = part0.Trim(); if (raw == "") continue;
+            foreach (string sentence in Regex.Split(input.Replace("\r", ""), @"[\n；;。！？!?]+")) {
+                string raw = sentence.Trim(); if (raw == "") continue;
                 // A date inside a 【…发布】 tag becomes the base for relative and year-less dates in
                 // that sentence.
                 Match issued = Regex.Match(raw, @"^【(?<s>[^】]{1,20})发布】"); DateTime baseDay = issued.Success
@@ -343,7 +343,7 @@ namespace Shishi {
                                           date = e; else { it.Caution = "原文日期无效或星期与日期不一致，请手动核实日期。"; date = null; } }
                     // 今晚, 明早 and similar words supply the period for a bare clock, so "明晚8点" gives
                     // 20:00.
-                    string weekPart = rm.Success && rm.Value.Length == 2 && Regex.IsMatch(rm.Value, "[早晚]$") ? rm.Value : "";
+                    string dayPart = rm.Success && rm.Value.Length == 2 && Regex.IsMatch(rm.Value, "[早晚]$") ? rm.Value : "";
                     if (date != null) it.Day = Item.DateText(date.Value);
                     else if (!md.Success && !rm.Success) it.Day = lastDay;
                     if (rm.Success || md.Success) lastDay = it.Day;
@@ -354,8 +354,8 @@ namespace Shishi {
                     if (Regex.IsMatch(r, "全天")) { it.AllDay = it.Day != ""; r = r.Replace("全天", ""); }
                     Match cl = Regex.Match(r, clock);
                     if (cl.Success) {
-                        it.Start = Clock(cl, weekPart);
-                        string p = cl.Groups["p"].Value; if (p == "") p = weekPart; string rest = r.Substring(cl.Index + cl.Length);
+                        it.Start = Clock(cl, dayPart);
+                        string p = cl.Groups["p"].Value; if (p == "") p = dayPart; string rest = r.Substring(cl.Index + cl.Length);
                         // 晚上12点 is the midnight that ends the evening, so "周五晚上12点" starts at 00:00 on
                         // Saturday.
                         if (it.Start.StartsWith("00:") && p.Contains("晚") && Item.ParseDay(it.Day) is DateTime eve && eve.Year < 9999) {
@@ -375,9 +375,9 @@ namespace Shishi {
                         + Regex.Replace(rest.Substring(cl2.Length), "^(前|之前|截止|钟)", "");
                         if (it.Day == "" && it.Start != "") it.Caution = "原文未给出有效日期，请选取日期或清除时刻后保存为待办。";
                     } else {
-                        // With no clock, a period word, or else the one from weekPart, becomes
+                        // With no clock, a period word, or else the one from dayPart, becomes
                         // Period.
-                        Match pr = Regex.Match(r, part); it.Period = pr.Success ? pr.Value : weekPart;
+                        Match pr = Regex.Match(r, part); it.Period = pr.Success ? pr.Value : dayPart;
                         if (pr.Success) r = Cut(r, pr);
                         it.Deadline = Regex.IsMatch(r, "截止|最迟|截至");
                     }
