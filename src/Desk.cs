@@ -202,15 +202,14 @@ namespace Shishi
         /// </summary>
         void LoadScope()
         {
-            string label = "guest.dat";
             bool account = false;
-            file = System.IO.Path.Combine(folder, label);
+            file = System.IO.Path.Combine(folder, "guest.dat");
             locked = false;
             // locked is cleared first, so a successful reload, such as after a restore or clear,
             // unlocks saving again.
             try { Items = LocalStore.Read(file); } catch { locked = true; Items = new List<Item>(); }
             accountInfo.Text = AccountsEnabled ? (account ? "个人清单 · 已登录" : "本机访客") : "本机免费版    1.0.0";
-            ((TextBlock)((StackPanel)accountButton.Content).Children.OfType<TextBlock>().Last()).Text = account ? "    退出账号" : "    账号与登录";
+            ((StackPanel)accountButton.Content).Children.OfType<TextBlock>().Last().Text = account ? "    退出账号" : "    账号与登录";
             checkedAt = DateTime.Now;
             // Clears any leftover input and search and shows the full list.
             draft.Clear(); search.Clear(); SetView(0);
@@ -276,11 +275,11 @@ namespace Shishi
             for (int i = 0; i < nav.Count; i++) nav[i].Background = i == view ? Widgets.Col("#CFE4D8") : Brushes.Transparent;
             if (view == 1 || view == 2)
             {
-                DockPanel nav = Widgets.Add(dates, new DockPanel { Margin = new Thickness(0, 0, 0, 9) });
+                DockPanel dayNav = Widgets.Add(dates, new DockPanel { Margin = new Thickness(0, 0, 0, 9) });
                 // Docked left in this order, the buttons read previous, next, today.
                 foreach (int d in new[] { -1, 1, 0 })
                 {
-                    Button b = Widgets.Docked(nav, Widgets.Btn(d == 0 ? "今天" : (d < 0 ? "上一" : "下一") + (view == 1 ? "天" : "周"), delegate
+                    Button b = Widgets.Docked(dayNav, Widgets.Btn(d == 0 ? "今天" : (d < 0 ? "上一" : "下一") + (view == 1 ? "天" : "周"), delegate
                     {
                         if (d == 0) focus = DateTime.Today;
                         else if (focus.Year > 1901 || d > 0) if (focus.Year < 9998 || d < 0) focus = focus.AddDays(d * (view == 1 ? 1 : 7));
@@ -288,10 +287,10 @@ namespace Shishi
                     }, PaintStyle.Outline), Dock.Left);
                     b.Padding = new Thickness(9, 3, 9, 3);
                 }
-                DatePicker jump = Widgets.Docked(nav, new DatePicker { SelectedDate = focus, DisplayDateStart = new DateTime(1901, 1, 1), DisplayDateEnd = new DateTime(9998, 12, 31), Width = 138, Margin = new Thickness(7, 0, 6, 0), ToolTip = "跳转到所选日期" }, Dock.Right);
+                DatePicker jump = Widgets.Docked(dayNav, new DatePicker { SelectedDate = focus, DisplayDateStart = new DateTime(1901, 1, 1), DisplayDateEnd = new DateTime(9998, 12, 31), Width = 138, Margin = new Thickness(7, 0, 6, 0), ToolTip = "跳转到所选日期" }, Dock.Right);
                 // Picking a date moves focus and redraws in the current view.
-                jump.SelectedDateChanged += delegate { if (jump.SelectedDate is DateTime d) { focus = jump.SelectedDate.Value; SetView(view); } };
-                Widgets.Add(nav, Widgets.Text(view == 1 ? focus.ToString("yyyy 年 M 月 d 日") : mon.ToString("yyyy.MM.dd") + "  –  " + mon.AddDays(6).ToString("MM.dd"), 14, "#226552", true));
+                jump.SelectedDateChanged += delegate { if (jump.SelectedDate is DateTime d) { focus = d; SetView(view); } };
+                Widgets.Add(dayNav, Widgets.Text(view == 1 ? focus.ToString("yyyy 年 M 月 d 日") : mon.ToString("yyyy.MM.dd") + "  –  " + mon.AddDays(6).ToString("MM.dd"), 14, "#226552", true));
                 UniformGrid uniformGrid = Widgets.Add(dates, new UniformGrid { Columns = 7, Margin = new Thickness(0, 0, 0, 11) });
                 for (int i = 0; i < 7; i++)
                 {
@@ -335,17 +334,17 @@ namespace Shishi
             {
                 if (previous != i.Day)
                 {
-                    previous = i.Day; DateTime? parsed = Item.ParseDay(previous); string title = parsed == null ? "未指定日期" : ((DateTime)parsed).ToString("yyyy 年 M 月 d 日   dddd", CultureInfo.GetCultureInfo("zh-CN"));
+                    previous = i.Day; DateTime? parsed = Item.ParseDay(previous); string title = parsed == null ? "未指定日期" : parsed.Value.ToString("yyyy 年 M 月 d 日   dddd", CultureInfo.GetCultureInfo("zh-CN"));
                     Widgets.Add(rows, Widgets.Text(parsed != null && parsed == today ? "今天   ·   " + title : title, 14, "#226552", true, 7));
                 }
                 AddRow(i, overlaps.Contains(i.Id));
             }
             if (shown.Count > 40)
             {
-                StackPanel nav = Widgets.Add(rows, Widgets.Row());
+                StackPanel pageNav = Widgets.Add(rows, Widgets.Row());
                 // Previous is offered only after the first page, and next only while rows remain
                 // beyond this page.
-                if (page > 0) Widgets.Add(nav, Widgets.Btn("上一页", delegate { page--; Refresh(); })); if ((page + 1) * 40 < shown.Count) Widgets.Add(nav, Widgets.Btn("下一页", delegate { page++; Refresh(); }));
+                if (page > 0) Widgets.Add(pageNav, Widgets.Btn("上一页", delegate { page--; Refresh(); })); if ((page + 1) * 40 < shown.Count) Widgets.Add(pageNav, Widgets.Btn("下一页", delegate { page++; Refresh(); }));
             }
             scroll.ScrollToTop();
         }
