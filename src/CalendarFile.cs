@@ -49,8 +49,8 @@ namespace Shishi
             foreach (Item it in input) {
                 // A deadline, or a timed item with no start time, is exported as a to-do rather
                 // than an event.
-                bool t = it.Deadline || (!it.AllDay && it.Start == "");
-                string comp = t ? "VTODO" : "VEVENT";
+                bool todo = it.Deadline || (!it.AllDay && it.Start == "");
+                string comp = todo ? "VTODO" : "VEVENT";
                 add("BEGIN:" + comp); add("UID:" + it.Id + "@shishi.local"); add("DTSTAMP:" + DateTime.UtcNow.ToString("yyyyMMdd'T'HHmmss'Z'", Inv));
                 add("SUMMARY:" + Esc(it.Title));
                 if (it.Place != "") add("LOCATION:" + Esc(it.Place));
@@ -61,10 +61,10 @@ namespace Shishi
                 else if (it.Start != "") { add((it.Deadline ? "DUE" : "DTSTART") + ":" + it.Begin().Value.ToString("yyyyMMdd'T'HHmmss", Inv)); if (it.End != "") add("DTEND:" + it.Finish().Value.ToString("yyyyMMdd'T'HHmmss", Inv)); }
                 else if (it.Day != "") add((it.Deadline ? "DUE" : "DTSTART") + ";VALUE=DATE:" + it.Day.Replace("-", ""));
                 // Only to-dos carry a completion status.
-                if (t && it.Done) add("STATUS:COMPLETED");
+                if (todo && it.Done) add("STATUS:COMPLETED");
                 // A negative Reminder means no alarm; 15 gives TRIGGER:-PT15M, fired 15 minutes
                 // before start.
-                if (it.Reminder >= 0 && !it.Done && !t) { add("BEGIN:VALARM"); add("ACTION:DISPLAY"); add("TRIGGER:-PT" + it.Reminder + "M"); add("DESCRIPTION:" + Esc(it.Title)); add("END:VALARM"); }
+                if (it.Reminder >= 0 && !it.Done && !todo) { add("BEGIN:VALARM"); add("ACTION:DISPLAY"); add("TRIGGER:-PT" + it.Reminder + "M"); add("DESCRIPTION:" + Esc(it.Title)); add("END:VALARM"); }
                 add("END:" + comp);
             }
             add("END:VCALENDAR");
